@@ -40,5 +40,12 @@ namespace BriteLin.Posterous.API {
         /// Gets the error detail.
         /// </summary>
         public string ErrorDetail { get; internal set; }
+
+        /// <summary>
+        /// Gets the message, followed by the service's error code and detail when it sent them.
+        /// </summary>
+        public override string Message {
+            get { return ErrorCode == null ? base.Message : base.Message + " " + ErrorCode + ": " + ErrorDetail; }
+        }
     }
 }

@@ -8,7 +8,7 @@ namespace BriteLin.Posterous.API {
     public class EventArgsValue<T> : EventArgs {
         private readonly T m_value;
         private readonly Exception m_exception;
-        internal EventArgsValue(T value, Exception exception) {
+        internal EventArgsValue(T value, Exception exception = null) {
             m_value = value;
             m_exception = exception;
         }

@@ -10,8 +10,9 @@ namespace BriteLin.Posterous.API {
     internal class PosterousResponseBuilder : IResponseBuilder {
 
         /// <summary>
-        /// Any failure after the status check, including errors from the parser itself, is rethrown
-        /// wrapped in a PosterousException.
+        /// A failed reply throws with the service's ErrorCode and ErrorDetail; any other failure
+        /// after the status check, including errors from the parser itself, is rethrown wrapped in
+        /// a PosterousException.
         /// </summary>
         public T ParseResponse<T>(WebResponse response, Func<Stream, T> parser) {
             var httpResponse = response as HttpWebResponse;
@@ -41,6 +42,9 @@ namespace BriteLin.Posterous.API {
                     buffer.Position = 0;
                     return parser(buffer);
                 }
+            }
+            catch (PosterousException) {
+                throw;
             }
             catch (Exception ex) {
                 throw new PosterousException(GlobalConstants.INVALID_RESPONSE_EX, ex);

@@ -1,0 +1,9 @@
+using System;
+using System.Net;
+
+namespace BriteLin.Posterous.API {
+    internal interface IWebClient {
+        byte[] DownloadData(string fileUrl);
+        void SetWebClientActions(Action<WebRequest> requestAction, Action<WebResponse> responseAction);
+    }
+}
