@@ -13,6 +13,7 @@ namespace BriteLin.Posterous.API {
         string Link { get; }
         string Url { get; }
         IEnumerable<IPosterousMedium> Media { get; }
+        IEnumerable<string> Tags { get; }
         DateTime PostDate { get; }
         string Title { get; }
         int Views { get; }

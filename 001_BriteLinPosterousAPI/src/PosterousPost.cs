@@ -144,6 +144,7 @@ namespace BriteLin.Posterous.API {
             Link = post.Link;
             Url = post.Url;
             Media = post.Media;
+            Tags = post.Tags;
             PostDate = post.PostDate;
             Title = post.Title;
             Views = post.Views;
