@@ -127,26 +127,22 @@ public static class StandInServer
         };
         call.AddMedia(post);
         store.Posts.Add(post);
-        return SavedPostElement(call, site, post);
+        return SavedPostElement(call, store, post);
     }
 
     private static XElement UpdatePost(Call call, Store store)
     {
-        var user = call.RequireUser();
-        var post = store.Posts.FirstOrDefault(p => p.Id == call.Number("post_id"));
-        var site = store.Sites.FirstOrDefault(s => s.Id == post?.SiteId && s.Owner == user.Name)
-                   ?? throw new CallFailed(BAD_POST, "Invalid post id");
+        var post = call.FindPost(call.RequireUser());
         post.Title = call.Field("title") ?? post.Title;
         post.Body = call.Field("body") ?? post.Body;
         call.AddMedia(post);
-        return SavedPostElement(call, site, post);
+        return SavedPostElement(call, store, post);
     }
 
     private static XElement NewComment(Call call, Store store)
     {
         call.RequireUser();
-        var post = store.Posts.FirstOrDefault(p => p.Id == call.Number("post_id"))
-                   ?? throw new CallFailed(BAD_POST, "Invalid post id");
+        var post = call.FindPost(null);
         var comment = new Comment
         {
             Id = store.NextId(),
@@ -171,10 +167,9 @@ public static class StandInServer
 
     private static XElement PostElement(Call call, Store store, Post post)
     {
-        var site = store.Sites.First(s => s.Id == post.SiteId);
         return new XElement("post",
-            new XElement("url", call.BaseUrl + "/p/" + Store.ShortCode(post.Id)),
-            new XElement("link", LongUrl(call, site, post)),
+            new XElement("url", ShortUrl(call, post)),
+            new XElement("link", LongUrl(call, store, post)),
             new XElement("title", post.Title),
             new XElement("id", post.Id),
             new XElement("body", post.Body),
@@ -197,14 +192,17 @@ public static class StandInServer
                 new XElement("authorpic", c.AuthorPic ?? ""))));
     }
 
-    private static XElement SavedPostElement(Call call, Site site, Post post) => new XElement("post",
+    private static XElement SavedPostElement(Call call, Store store, Post post) => new XElement("post",
         new XElement("id", post.Id),
         new XElement("title", post.Title),
-        new XElement("url", call.BaseUrl + "/p/" + Store.ShortCode(post.Id)),
-        new XElement("longurl", LongUrl(call, site, post)),
+        new XElement("url", ShortUrl(call, post)),
+        new XElement("longurl", LongUrl(call, store, post)),
         new XElement("commentsenabled", post.CommentsEnabled));
 
-    private static string LongUrl(Call call, Site site, Post post) => call.BaseUrl + "/" + site.Hostname + "/" + post.Id;
+    private static string ShortUrl(Call call, Post post) => call.BaseUrl + "/p/" + Store.ShortCode(post.Id);
+
+    private static string LongUrl(Call call, Store store, Post post) =>
+        call.BaseUrl + "/" + store.Sites.First(s => s.Id == post.SiteId).Hostname + "/" + post.Id;
 }
 
 /// <summary>A reply with stat fail and this code and message.</summary>
@@ -254,9 +252,21 @@ public class Call
         User ?? throw new CallFailed(StandInServer.BAD_CREDENTIALS, "Invalid Posterous email or password");
 
     /// <summary>The site named by site_id; with a user given, it must be that user's.</summary>
-    public Site FindSite(User owner) =>
-        m_store.Sites.FirstOrDefault(s => s.Id == Number("site_id") && (owner == null || s.Owner == owner.Name))
-        ?? throw new CallFailed(StandInServer.BAD_SITE, "Invalid site id");
+    public Site FindSite(User owner)
+    {
+        var id = Number("site_id");
+        return m_store.Sites.FirstOrDefault(s => s.Id == id && (owner == null || s.Owner == owner.Name))
+               ?? throw new CallFailed(StandInServer.BAD_SITE, "Invalid site id");
+    }
+
+    /// <summary>The post named by post_id; with a user given, it must be on one of that user's sites.</summary>
+    public Post FindPost(User owner)
+    {
+        var id = Number("post_id");
+        return m_store.Posts.FirstOrDefault(p => p.Id == id
+                   && (owner == null || m_store.Sites.Any(s => s.Id == p.SiteId && s.Owner == owner.Name)))
+               ?? throw new CallFailed(StandInServer.BAD_POST, "Invalid post id");
+    }
 
     /// <summary>Stores each media file part of the request with the post.</summary>
     public void AddMedia(Post post)
