@@ -11,8 +11,9 @@ namespace BriteLin.Posterous.API {
                 throw new ArgumentNullException("del");
             }
             // Captured on the calling thread so completion and error callbacks are posted back to
-            // it rather than run on the pool thread.
-            var context = SynchronizationContext.Current;
+            // it rather than run on the pool thread; a thread without one gets a plain context,
+            // whose Post runs the callback on the pool.
+            var context = SynchronizationContext.Current ?? new SynchronizationContext();
 
             ThreadPool.QueueUserWorkItem((o) => {
                 try {

@@ -33,7 +33,7 @@ namespace BriteLin.Posterous.API
             {
                 throw new ArgumentNullException("del");
             }
-            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext context = SynchronizationContext.Current ?? new SynchronizationContext();
             ThreadPool.QueueUserWorkItem(
                 delegate
                     {

@@ -138,6 +138,17 @@ namespace Posterous.Tests {
             Assert.Equal(1, context.Posts);
             Assert.Null(raised.Exception);
             Assert.Contains("life", raised.Value);
+
+            // A caller without a context hears of the end on a pool thread.
+            done.Reset();
+            SynchronizationContext.SetSynchronizationContext(null);
+            try {
+                site.LoadTagsAsync();
+            } finally {
+                SynchronizationContext.SetSynchronizationContext(callers);
+            }
+            Assert.True(done.Wait(TimeSpan.FromMinutes(2)));
+            Assert.Null(raised.Exception);
         }
 
         /// <summary>
