@@ -23,6 +23,7 @@ namespace BriteLin.Posterous.API
 		private object m_tagsLockRoot;
 
 		private IEnumerable<string> m_tags;
+		private bool m_allPostsLoaded;
 
 		public readonly int MAX_PAGE_POST_SIZE = 50;
 		public readonly int START_POST_PAGE = 1;
@@ -101,8 +102,8 @@ namespace BriteLin.Posterous.API
 		{
 			get
 			{
-				// Loads only while the cache is empty and the site reports posts, so a site with
-				// TotalPosts of zero never hits the network here.
+				// Loads until a full load has run and only when the site reports posts, so a site
+				// with TotalPosts of zero never hits the network here.
 				if ( isLoadNeeded() )
 				{
 					LoadAllPosts();
@@ -153,6 +154,7 @@ namespace BriteLin.Posterous.API
 
 			// Passes true to replace the cache with the full result rather than merge into it.
 			addLoadedPosts( loadedPosts, true );
+			m_allPostsLoaded = true;
 		}
 
 		public void LoadAllPostsAsync()
@@ -370,7 +372,10 @@ namespace BriteLin.Posterous.API
 					PostDate = DateTime.Now
 				};
 
-			m_posts.Add( newPost );
+			lock ( m_postsLockRoot )
+			{
+				m_posts.Add( newPost );
+			}
 
 			// Marks the site dirty so a later save writes the new post through SaveUpdated.
 			this.SetDirty();
@@ -412,8 +417,9 @@ namespace BriteLin.Posterous.API
 
 		private bool isLoadNeeded()
 		{
-			// Zero posts cached and a nonzero total means nothing has been loaded yet.
-			return m_posts.Count() == 0 && this.TotalPosts != 0;
+			// Posts cached by a tag, a page or a new post are not the whole site, so only a full
+			// load counts; a nonzero total means there is something to load.
+			return !m_allPostsLoaded && this.TotalPosts != 0;
 		}
 
 		private IEnumerable<IPosterousPost> getResponsePosts( IPosterousRequestBuilder reqBuilder )
@@ -431,17 +437,18 @@ namespace BriteLin.Posterous.API
 
 			lock ( m_postsLockRoot )
 			{
-				// Taken before a possible clear, so after a full reload the event fires only when
-				// the new set is larger than the old one.
+				// Taken before a possible clear; a full reload always fires the event, a merge only
+				// when it added posts.
 				currCount = m_posts.Count;
 
 				( from post
 				  in posts.Cast<PosterousPost>()
 				  select post ).ToList().ForEach( post => post.Site = this );
 
+				// New posts are not on the service yet, so a full reload keeps them for the next save.
 				if ( clearCollection )
 				{
-					this.m_posts.Clear();
+					this.m_posts.RemoveAll( post => post.State != PosterousEntityState.New );
 				}
 
 				// Except also drops duplicates within the incoming set, using the posts' own
@@ -449,7 +456,7 @@ namespace BriteLin.Posterous.API
 				this.m_posts.AddRange( posts.Except( m_posts ) );
 
 				// notify
-				if ( this.m_posts.Count > currCount )
+				if ( clearCollection || this.m_posts.Count > currCount )
 				{
 					this.OnPostsLoaded( new EventArgsValue<IEnumerable<IPosterousPost>>( m_posts, null ) );
 				}

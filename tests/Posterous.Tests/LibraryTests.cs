@@ -31,6 +31,17 @@ namespace Posterous.Tests {
             var site = StandIn.Site(1);
             Assert.Equal(site.TotalPosts, site.Posts.Select(post => post.Id).Distinct().Count());
             Assert.Equal("Seen from the pier.", site.Posts.Single(post => post.Id == 102).Body.Replace("<p>", "").Replace("</p>", ""));
+
+            // Posts that a tag put in the cache first are not the whole site.
+            var tagged = StandIn.Site(1);
+            tagged.GetPostsByTag("intro");
+            Assert.Equal(tagged.TotalPosts, tagged.Posts.Count());
+
+            // A reload that finds no more posts than the cache held still tells that it is done.
+            var reloaded = new ManualResetEventSlim();
+            site.PostsLoaded += (sender, e) => reloaded.Set();
+            site.LoadAllPostsAsync();
+            Assert.True(reloaded.Wait(TimeSpan.FromMinutes(2)));
         }
 
         [Fact]
@@ -64,6 +75,8 @@ namespace Posterous.Tests {
             var clip = new MemoryStream(new byte[] { 1, 2, 3, 4 });
             Stream released = null;
             post.GetInterface<IPostMediaStreamFunctions>().AppendMedium(clip, "clip.wav", stream => released = stream);
+            // A reload before the save keeps the unsaved post.
+            site.LoadAllPosts();
 
             site.SaveChanges();
 
