@@ -42,7 +42,7 @@ namespace BriteLin.Posterous.API {
         }
         /// <summary>
         /// Blocks the calling thread until the begin/end pair completes, and rethrows any
-        /// end-method failure wrapped in a PosterousException.
+        /// begin- or end-method failure wrapped in a PosterousException.
         /// </summary>
         public static R RunAsync<R>(Func<AsyncCallback, object, IAsyncResult> beginMethod, Func<IAsyncResult, R> endMethod) {
             // Must run before the wait below, since blocking the UI thread on a web callback
@@ -65,18 +65,24 @@ namespace BriteLin.Posterous.API {
 				// Begin is started from a pool thread, so the callback never needs the thread that
 				// is waiting on the event.
 				ThreadPool.QueueUserWorkItem((obj)=> {
-					beginMethod((ar) => {
-						try {
-							result = endMethod(ar);
-						} catch(Exception endExc) {
-							exc = endExc;
-						} finally {
-							mre.Set();
-						}
+					try {
+						beginMethod((ar) => {
+							try {
+								result = endMethod(ar);
+							} catch(Exception endExc) {
+								exc = endExc;
+							} finally {
+								mre.Set();
+							}
 
-					}, null);
+						}, null);
+					} catch(Exception beginExc) {
+						exc = beginExc;
+						mre.Set();
+					}
 				});
             mre.WaitOne();
+            mre.Close();
             if(exc != null) {
                 throw new PosterousException(GlobalConstants.ASYNC_EXCEPTION_TEXT, exc);
             }

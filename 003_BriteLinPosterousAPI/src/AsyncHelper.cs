@@ -87,25 +87,36 @@ namespace BriteLin.Posterous.API
             var mre = new ManualResetEvent(false);
             ThreadPool.QueueUserWorkItem(
                 obj =>
-                beginMethod(
-                    ar =>
-                        {
-                            try
-                            {
-                                result = endMethod(ar);
-                            }
-                            catch (Exception e)
-                            {
-                                ex = e;
-                            }
-                            finally
-                            {
-                                mre.Set();
-                            }
-                        }, null
-                    ));
+                {
+                    try
+                    {
+                        beginMethod(
+                            ar =>
+                                {
+                                    try
+                                    {
+                                        result = endMethod(ar);
+                                    }
+                                    catch (Exception e)
+                                    {
+                                        ex = e;
+                                    }
+                                    finally
+                                    {
+                                        mre.Set();
+                                    }
+                                }, null
+                            );
+                    }
+                    catch (Exception e)
+                    {
+                        ex = e;
+                        mre.Set();
+                    }
+                });
 
             mre.WaitOne();
+            mre.Close();
             if (ex != null)
             {
                 throw new PosterousException(GlobalConstants.ASYNC_EXCEPTION_TEXT, ex);
