@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Threading;
 using System;
 
@@ -27,7 +27,7 @@ namespace BriteLin.Posterous.API {
 
         public static void RemoveCurrentSynchronizationContext(this Thread thread) {
             checkThreadNotNull(thread);
-            _syncContexts.Remove(thread.ManagedThreadId);
+            _syncContexts.TryRemove(thread.ManagedThreadId, out _);
         }
 
         private static void checkThreadNotNull(Thread thread) {
@@ -37,10 +37,10 @@ namespace BriteLin.Posterous.API {
         }
 
         /// <summary>
-        /// Shared by every thread through a plain, unlocked Dictionary.
+        /// Shared by every thread, so a dictionary that is safe for concurrent use.
         /// </summary>
-        private static Dictionary<int, SynchronizationContext> _syncContexts = 
-            new Dictionary<int, SynchronizationContext>();
+        private static ConcurrentDictionary<int, SynchronizationContext> _syncContexts = 
+            new ConcurrentDictionary<int, SynchronizationContext>();
         private static SynchronizationContext _defaultContext = new SynchronizationContext();
     }
 }

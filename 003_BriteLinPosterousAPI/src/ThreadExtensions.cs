@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Threading;
 #if SILVERLIGHT
 using System.Windows;
@@ -14,8 +14,8 @@ namespace BriteLin.Posterous.API
     internal static class ThreadExtensions
     {
         //thread static storages
-        private static Dictionary<int, SynchronizationContext> _syncContexts =
-            new Dictionary<int, SynchronizationContext>();
+        private static ConcurrentDictionary<int, SynchronizationContext> _syncContexts =
+            new ConcurrentDictionary<int, SynchronizationContext>();
 
         private static SynchronizationContext _defaultContext = new SynchronizationContext();
 
@@ -39,7 +39,7 @@ namespace BriteLin.Posterous.API
         public static void RemoveCurrentSynchronizationContext(this Thread thread)
         {
             checkThreadNotNull(thread);
-            _syncContexts.Remove(thread.ManagedThreadId);
+            _syncContexts.TryRemove(thread.ManagedThreadId, out _);
         }
 
         private static void checkThreadNotNull(Thread thread)
