@@ -42,8 +42,16 @@ namespace BriteLin.Posterous.API
 					}
 
 					var memoryStream = new MemoryStream();
-					e.Result.CopyToStream(memoryStream);
+					using (var result = e.Result)
+					{
+						result.CopyToStream(memoryStream);
+					}
 					data = memoryStream.ToArray();
+				}
+				catch (Exception copyError)
+				{
+					// Kept like a download error, so the caller learns the real cause.
+					error = copyError;
 				}
 				finally
 				{
@@ -57,6 +65,7 @@ namespace BriteLin.Posterous.API
 
 			m_current.OpenReadAsync( new Uri(fileUrl), m_current );
 			mne.WaitOne();
+			mne.Close();
 
 			if (error != null)
 			{

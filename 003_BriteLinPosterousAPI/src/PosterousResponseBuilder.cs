@@ -21,6 +21,7 @@ namespace BriteLin.Posterous.API {
             }
 
             if (httpResponse.StatusCode != HttpStatusCode.OK) {
+                response.Close();
                 throw new PosterousException(GlobalConstants.INVALID_RESPONSE_EX);
             }
 

@@ -32,9 +32,16 @@ namespace BriteLin.Posterous.API
                         return;
                     }
                     var receiveStream = new MemoryStream();
-                    e.Result.CopyToStream(receiveStream);
+                    using (var result = e.Result)
+                    {
+                        result.CopyToStream(receiveStream);
+                    }
                     data = receiveStream.ToArray();
 
+                }
+                catch (Exception copyEx)
+                {
+                    ex = copyEx;
                 }
                 finally
                 {
@@ -45,10 +52,11 @@ namespace BriteLin.Posterous.API
             // The client itself is passed as user state so the handler can unhook from it.
             m_current.OpenReadAsync(new Uri(fileUrl), m_current);
             mne.WaitOne();
+            mne.Close();
             if (ex != null)
             {
-                // Any download error is wrapped as an invalid-response error; on success data
-                // holds the full body.
+                // Any download or copy error is wrapped as an invalid-response error; on success
+                // data holds the full body.
                 throw new PosterousException(GlobalConstants.INVALID_RESPONSE_EX, ex);
             }
             return data;
