@@ -152,7 +152,8 @@ namespace BriteLin.Posterous.API
 				page++;
 			}
 
-			// Passes true to replace the cache with the full result rather than merge into it.
+			// Passes true to replace the cached posts with the full result rather than merge into
+			// them; new, unsaved posts stay.
 			addLoadedPosts( loadedPosts, true );
 			m_allPostsLoaded = true;
 		}
