@@ -140,12 +140,15 @@ namespace Posterous.Tests {
                 done.Set();
             };
             var callers = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(context);
-            try {
-                site.LoadTagsAsync();
-            } finally {
-                SynchronizationContext.SetSynchronizationContext(callers);
+            void loadTagsWith(SynchronizationContext callersContext) {
+                SynchronizationContext.SetSynchronizationContext(callersContext);
+                try {
+                    site.LoadTagsAsync();
+                } finally {
+                    SynchronizationContext.SetSynchronizationContext(callers);
+                }
             }
+            loadTagsWith(context);
 
             Assert.True(done.Wait(TimeSpan.FromMinutes(2)));
             Assert.Equal(1, context.Posts);
@@ -154,12 +157,7 @@ namespace Posterous.Tests {
 
             // A caller without a context hears of the end on a pool thread.
             done.Reset();
-            SynchronizationContext.SetSynchronizationContext(null);
-            try {
-                site.LoadTagsAsync();
-            } finally {
-                SynchronizationContext.SetSynchronizationContext(callers);
-            }
+            loadTagsWith(null);
             Assert.True(done.Wait(TimeSpan.FromMinutes(2)));
             Assert.Null(raised.Exception);
         }
