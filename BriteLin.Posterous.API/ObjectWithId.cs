@@ -81,11 +81,11 @@ namespace BriteLin.Posterous.API
         /// </summary>
         public override int GetHashCode()
         {
-            int customHastCodePart = GetCustomHashCode();
+            int customHashCodePart = GetCustomHashCode();
             int result = (
-                         customHastCodePart == 0
+                         customHashCodePart == 0
                              ? Id.GetHashCode()
-                             : Id.GetHashCode() ^ customHastCodePart
+                             : Id.GetHashCode() ^ customHashCodePart
                          );
             return result;
         }

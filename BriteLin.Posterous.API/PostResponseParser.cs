@@ -41,11 +41,11 @@ namespace BriteLin.Posterous.API {
                                             AreCommentsEnabled = (bool)e.elem.Element(GlobalConstants.XML_COMMENTSENABLED_ELEMENT),
                                             Media = e.infoElem.Elements(GlobalConstants.XML_MEDIA_ELEMENT)
                                                               .Select(medium => new { mediumInnerElem = medium.Element(GlobalConstants.XML_MEDIUM_ELEMENT) ?? medium, medium})
-                                                              .Select(@as => new PosterousMedium() {
-                                                                                  Type = parseMediumType((string)@as.medium.Element(GlobalConstants.XML_TYPE_ELEMENT)),
-                                                                                  Url = (string)@as.mediumInnerElem.Element(GlobalConstants.XML_URL_ELEMENT),
-                                                                                  FileSize = (int)@as.mediumInnerElem.Element(GlobalConstants.XML_FILESIZE_ELEMENT),
-                                                                                  ExtendedInfo = parseExtendedInfo(@as.mediumInnerElem, @as.medium)
+                                                              .Select(mediumElems => new PosterousMedium() {
+                                                                                  Type = parseMediumType((string)mediumElems.medium.Element(GlobalConstants.XML_TYPE_ELEMENT)),
+                                                                                  Url = (string)mediumElems.mediumInnerElem.Element(GlobalConstants.XML_URL_ELEMENT),
+                                                                                  FileSize = (int)mediumElems.mediumInnerElem.Element(GlobalConstants.XML_FILESIZE_ELEMENT),
+                                                                                  ExtendedInfo = parseExtendedInfo(mediumElems.mediumInnerElem, mediumElems.medium)
                                                                 }).Cast<IPosterousMedium>().ToList(),
                                             Comments = e.infoElem.Elements(GlobalConstants.XML_COMMENT_ELEMENT)
                                                                  .Select(comment => new PosterousComment() {
@@ -70,7 +70,7 @@ namespace BriteLin.Posterous.API {
         private IDictionary<string, object> parseExtendedInfo(params XElement[] mediumInnerElem) {
             var uniqueElements = mediumInnerElem.Distinct();
             var result = uniqueElements
-                    .SelectMany(uniquEl => uniquEl.Elements(), (uniquEl, el) => new { uniquEl, el })
+                    .SelectMany(uniqueEl => uniqueEl.Elements(), (uniqueEl, el) => new { uniqueEl, el })
                     .Where(e => e.el.Name != GlobalConstants.XML_MEDIUM_ELEMENT && e.el.Name != GlobalConstants.XML_MEDIA_ELEMENT)
                     .Select(e => {
                         var key = e.el.Name.ToString();

@@ -70,7 +70,7 @@ namespace BriteLin.Posterous.API {
             // New comments are saved only for existing posts; SaveNew leaves them untouched.
             saveComments();
 
-            trriggerPostSaveRefresh();
+            triggerPostSaveRefresh();
 
         }
 
@@ -84,14 +84,14 @@ namespace BriteLin.Posterous.API {
 
             processPostResult(builder);
 
-            trriggerPostSaveRefresh();
+            triggerPostSaveRefresh();
         }
 
         /// <summary>
         /// The flag lets Refresh run while State is still New, because SaveChanges sets Loaded only
         /// after the save method returns.
         /// </summary>
-        private void trriggerPostSaveRefresh() {
+        private void triggerPostSaveRefresh() {
             try {
                 m_isNowAfterSave = true;
                 Refresh();

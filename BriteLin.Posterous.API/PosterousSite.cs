@@ -316,7 +316,7 @@ namespace BriteLin.Posterous.API
 
 			addLoadedPosts( posts, false );
 
-			this.OnPostInPageLoaded( new EventArgsValue<IEnumerable<IPosterousPost>>( posts, null ) );
+			this.OnPostsInPageLoaded( new EventArgsValue<IEnumerable<IPosterousPost>>( posts, null ) );
 
 			return m_posts;
 		}
@@ -326,16 +326,16 @@ namespace BriteLin.Posterous.API
 			Action<Exception> errorAction = ( ex ) =>
 			{
 				var customEx = new PosterousException( GlobalConstants.ASYNC_EXCEPTION_TEXT, ex );
-				this.OnPostInPageLoaded( new EventArgsValue<IEnumerable<IPosterousPost>>( null, customEx ) );
+				this.OnPostsInPageLoaded( new EventArgsValue<IEnumerable<IPosterousPost>>( null, customEx ) );
 			};
 
-			Func<int, int, IEnumerable<IPosterousPost>> getPostByIdEx = GetPostsInPage;
+			Func<int, int, IEnumerable<IPosterousPost>> getPostsInPageEx = GetPostsInPage;
 
-			AsyncHelper.RunDelegateAsync( getPostByIdEx, errorAction, null, page, recordsCount );
+			AsyncHelper.RunDelegateAsync( getPostsInPageEx, errorAction, null, page, recordsCount );
 		}
 
 		public event EventHandler<EventArgsValue<IEnumerable<IPosterousPost>>> PostsInPageLoaded;
-		protected void OnPostInPageLoaded( EventArgsValue<IEnumerable<IPosterousPost>> e )
+		protected void OnPostsInPageLoaded( EventArgsValue<IEnumerable<IPosterousPost>> e )
 		{
 			var handler = PostsInPageLoaded;
 			if ( handler != null )

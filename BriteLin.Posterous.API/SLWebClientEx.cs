@@ -17,7 +17,7 @@ namespace BriteLin.Posterous.API
             Exception ex = null;
             OpenReadCompletedEventHandler eh = null;
             byte[] data = null;
-            ManualResetEvent mne = new ManualResetEvent(false);
+            ManualResetEvent mre = new ManualResetEvent(false);
             // The finally always signals the event, so the waiting thread wakes even if copying
             // the stream throws.
             eh = (o, e) =>
@@ -45,14 +45,14 @@ namespace BriteLin.Posterous.API
                 }
                 finally
                 {
-                    mne.Set();
+                    mre.Set();
                 }
             };
             m_current.OpenReadCompleted += eh;
             // The client itself is passed as user state so the handler can unhook from it.
             m_current.OpenReadAsync(new Uri(fileUrl), m_current);
-            mne.WaitOne();
-            mne.Close();
+            mre.WaitOne();
+            mre.Close();
             if (ex != null)
             {
                 // Any download or copy error is wrapped as an invalid-response error; on success

@@ -81,16 +81,16 @@ namespace MelreNix
 
             // Sites and posts are processed in parallel, so console lines appear in no fixed order
             // and the thread id shows which worker handled each post.
-            var allPosts = account.Sites.AsParallel().SelectMany(site => site.Posts.AsParallel().Do(postPost =>
+            var allPosts = account.Sites.AsParallel().SelectMany(site => site.Posts.AsParallel().Do(post =>
                      {
-                        Console.WriteLine(string.Format(GlobalConstants.POST_BACKUP_MESSAGE_FORMAT, postPost.Title
+                        Console.WriteLine(string.Format(GlobalConstants.POST_BACKUP_MESSAGE_FORMAT, post.Title
                                                         , Thread.CurrentThread.ManagedThreadId));
-                     }).Do(postPost =>
+                     }).Do(post =>
                      {
                         // Must build the same path as the site folder loop above, or posts land in
                         // a folder that was never created.
                         var siteDirName = Path.Combine(currentBackupDir, String.Format(POSTEROUS_SITE_FORMAT, site.Id.ToString()));
-                        StringBuilder postBuilder = new StringBuilder(postPost.Id.ToString());
+                        StringBuilder postBuilder = new StringBuilder(post.Id.ToString());
 
                         postBuilder.ToSafeFileName();
 
@@ -100,9 +100,9 @@ namespace MelreNix
                         var postFileName = Path.Combine(postDirName, postBuilder.ToString() + POSTEROUS_FILE_EXTENSION);
                         using (FileStream fileStream = File.Open(postFileName, FileMode.Create))
                         using (StreamWriter streamWriter = new StreamWriter(fileStream, Encoding.UTF8))
-                           streamWriter.Write(postPost.Body);
+                           streamWriter.Write(post.Body);
 
-                        postPost.Media.AsParallel().Run(media =>
+                        post.Media.AsParallel().Run(media =>
                         {
                            // Media and comment files get a fresh GUID name, so two items never
                            // collide, but the names do not match between runs.
@@ -115,7 +115,7 @@ namespace MelreNix
                               media.Content.CopyToStream(mediaStream);
                         });
 
-                        postPost.Comments.AsParallel().Run(comment =>
+                        post.Comments.AsParallel().Run(comment =>
                            {
                               StringBuilder commentPath = new StringBuilder(String.Format(POSTEROUS_COMMENT_FORMAT, Guid.NewGuid()));
                               commentPath.ToSafeFileName();
@@ -144,12 +144,12 @@ namespace MelreNix
 
       private bool checkSwitches(Dictionary<string, string> cmSwitches)
       {
-         return ckeckIfSwitchNullOrEmpty(POSTEROUS_USER, cmSwitches)
-                  && ckeckIfSwitchNullOrEmpty(POSTEROUS_PASSWORD, cmSwitches)
-                  && ckeckIfSwitchNullOrEmpty(BACKUP_DIRECTORY, cmSwitches);
+         return checkIfSwitchNullOrEmpty(POSTEROUS_USER, cmSwitches)
+                  && checkIfSwitchNullOrEmpty(POSTEROUS_PASSWORD, cmSwitches)
+                  && checkIfSwitchNullOrEmpty(BACKUP_DIRECTORY, cmSwitches);
       }
 
-      private bool ckeckIfSwitchNullOrEmpty(string switchKey, Dictionary<string, string> cmSwitches)
+      private bool checkIfSwitchNullOrEmpty(string switchKey, Dictionary<string, string> cmSwitches)
       {
          string switchValue = null;
          // TryGetValue leaves the value null when the key is absent, so missing and empty switches

@@ -45,11 +45,11 @@ namespace BriteLin.Posterous.API {
         }
 
         public virtual void SaveChangesAsync() {
-            Action<Exception> excHanlder = (Exception exc) => { 
+            Action<Exception> excHandler = (Exception exc) => { 
                 new PosterousException(GlobalConstants.ASYNC_EXCEPTION_TEXT, exc);
                 OnSaveChangesCompleted(new EventArgsValue<bool>(false, exc));
             };
-            AsyncHelper.RunDelegateAsync((Action)SaveChanges, excHanlder, null);
+            AsyncHelper.RunDelegateAsync((Action)SaveChanges, excHandler, null);
         }
 
         public event EventHandler<EventArgsValue<bool>> SaveChangesCompleted;

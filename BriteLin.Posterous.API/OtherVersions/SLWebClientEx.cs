@@ -22,7 +22,7 @@ namespace BriteLin.Posterous.API
 			m_current = new WebClient();
 
 			OpenReadCompletedEventHandler handler = null;
-			ManualResetEvent mne = new ManualResetEvent(false);
+			ManualResetEvent mre = new ManualResetEvent(false);
 			byte[] data = null;
 			Exception error = null;
 
@@ -57,15 +57,15 @@ namespace BriteLin.Posterous.API
 				{
 					// Released in finally so the waiting thread wakes even when copying the result
 					// throws.
-					mne.Set();
+					mre.Set();
 				}
 			};
 			
 			m_current.OpenReadCompleted += handler;
 
 			m_current.OpenReadAsync( new Uri(fileUrl), m_current );
-			mne.WaitOne();
-			mne.Close();
+			mre.WaitOne();
+			mre.Close();
 
 			if (error != null)
 			{
