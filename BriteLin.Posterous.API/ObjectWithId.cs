@@ -82,12 +82,9 @@ namespace BriteLin.Posterous.API
         public override int GetHashCode()
         {
             int customHashCodePart = GetCustomHashCode();
-            int result = (
-                         customHashCodePart == 0
-                             ? Id.GetHashCode()
-                             : Id.GetHashCode() ^ customHashCodePart
-                         );
-            return result;
+            return customHashCodePart == 0
+                       ? Id.GetHashCode()
+                       : Id.GetHashCode() ^ customHashCodePart;
         }
 
         #region IGenericPosterousEntity implementation

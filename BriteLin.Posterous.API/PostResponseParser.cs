@@ -21,7 +21,7 @@ namespace BriteLin.Posterous.API {
             // comments; otherwise these sit beside a single post under the root and are read from
             // there.
             var isPostOnlyChilds = root.Elements().All(post => post.Name == GlobalConstants.XML_POST_ELEMENT);
-            var result = root
+            return root
                             .Elements(GlobalConstants.XML_POST_ELEMENT)
                             .Select(elem => new { id = (int)elem.Element(GlobalConstants.XML_ID_ELEMENT), elem })
                             .Select(e => new { e.id, e.elem, infoElem = isPostOnlyChilds ? e.elem : root })
@@ -57,7 +57,6 @@ namespace BriteLin.Posterous.API {
                                                                                          CreateDate = ((DateTime)comment.Element(GlobalConstants.XML_DATE_ELEMENT)).ToLocalTime()
                                                                  }).Cast<IPosterousComment>().ToList()
                                    }).Cast<IPosterousPost>().ToList();
-            return result;
 
         }
 
@@ -69,7 +68,7 @@ namespace BriteLin.Posterous.API {
         /// </summary>
         private IDictionary<string, object> parseExtendedInfo(params XElement[] mediumInnerElem) {
             var uniqueElements = mediumInnerElem.Distinct();
-            var result = uniqueElements
+            return uniqueElements
                     .SelectMany(uniqueEl => uniqueEl.Elements(), (uniqueEl, el) => new { uniqueEl, el })
                     .Where(e => e.el.Name != GlobalConstants.XML_MEDIUM_ELEMENT && e.el.Name != GlobalConstants.XML_MEDIA_ELEMENT)
                     .Select(e => {
@@ -78,15 +77,13 @@ namespace BriteLin.Posterous.API {
                         return new { Key = key, Value = value };
                     })
                     .ToDictionary(an => an.Key, an => an.Value);
-            return result;
         }
 
         private MediumType parseMediumType(string val) {
             try {
                 // Case-insensitive match; a null or unknown type falls back to Unknown rather than
                 // failing the whole post.
-                var result = (MediumType)Enum.Parse(typeof(MediumType), val, true);
-                return result;
+                return (MediumType)Enum.Parse(typeof(MediumType), val, true);
             }
             catch (ArgumentException ex) {
                 Debug.WriteLine(ex);

@@ -100,7 +100,7 @@ namespace BriteLin.Posterous.API {
             }
         }
 
-        private IPosterousRequestBuilder getCommonSaveBuilder(string url) { ;
+        private IPosterousRequestBuilder getCommonSaveBuilder(string url) {
             var builder = SimpleWebFactory.Instance.Create<IPosterousRequestBuilder>();
             builder.StartBuildWebRequest(url);
             m_site.AddSiteAuthInfo(builder);
@@ -158,8 +158,7 @@ namespace BriteLin.Posterous.API {
         /// for a new post before saving.
         /// </summary>
         private string getBitlySuffix() {
-            var url = new Uri(Url);
-            return url.GetBitLySuffix();
+            return new Uri(Url).GetBitLySuffix();
         }
 
         private void processPostResult(IPosterousRequestBuilder builder) {

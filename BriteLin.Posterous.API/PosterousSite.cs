@@ -149,7 +149,7 @@ namespace BriteLin.Posterous.API
 				}
 
 				loadedPosts = loadedPosts.Concat( postsChunk ).ToList();
-				page++;
+				page += PAGE_POST_INCREMENT;
 			}
 
 			// Passes true to replace the cached posts with the full result rather than merge into

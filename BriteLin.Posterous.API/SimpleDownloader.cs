@@ -64,14 +64,13 @@ namespace BriteLin.Posterous.API
 					// Rewinds to the start so callers can read the returned stream from the first
 					// byte.
 					streamWithData.Position = 0;
-					return streamWithData;;
+					return streamWithData;
 				}
 				catch ( Exception ex )
 				{// some exception occurs
 					// Any failure, including one already wrapped by the client, reaches the caller
 					// as a PosterousException.
-					var posterousException = new PosterousException( GlobalConstants.INVALID_RESPONSE_EX, ex );
-					throw posterousException;
+					throw new PosterousException( GlobalConstants.INVALID_RESPONSE_EX, ex );
 				}
 			}
 		}

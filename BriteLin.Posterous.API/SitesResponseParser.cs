@@ -26,8 +26,7 @@ namespace BriteLin.Posterous.API
             XElement xRoot = XElement.Load(xReader);
             // The explicit casts throw if a required element is missing; ToList runs the query
             // now, so parse errors surface inside this call and not on later enumeration.
-            var result =
-                xRoot.Elements(GlobalConstants.XML_SITE_ELEMENT)
+            return xRoot.Elements(GlobalConstants.XML_SITE_ELEMENT)
                 .Select(
                     elem =>
                     new PosterousSite((int)elem.Element(GlobalConstants.XML_ID_ELEMENT))
@@ -40,7 +39,6 @@ namespace BriteLin.Posterous.API
                     })
                 .Cast<IPosterousSite>()
                 .ToList();
-            return result;
         }
 
         #endregion

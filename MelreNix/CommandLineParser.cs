@@ -28,9 +28,7 @@ namespace MelreNix
          if (commandLine == null)
             throw new ArgumentNullException("commandLine");
 
-         Dictionary<string, string> result = parseInner(commandLine);
-
-         return result;
+         return parseInner(commandLine);
       }
 
       private Dictionary<string, string> parseInner(string[] commandLine)
@@ -46,8 +44,7 @@ namespace MelreNix
                              Value = keyValuePair.Length > CommandLineParser.MIN_KEY_PARTS ? keyValuePair.Last().Trim() : string.Empty
                           };
 
-         Dictionary<string, string> result = cmSwitches.ToDictionary(kvKeySelector => kvKeySelector.Key, kvValueSelector => kvValueSelector.Value);
-         return result;
+         return cmSwitches.ToDictionary(kvKeySelector => kvKeySelector.Key, kvValueSelector => kvValueSelector.Value);
 
       }
    }

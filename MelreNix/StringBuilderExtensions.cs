@@ -12,7 +12,7 @@ namespace MelreNix
        /// </summary>
        public static void ToSafeFileName(this StringBuilder builder)
        {
-          Path.GetInvalidFileNameChars().ToArray().Run(ch =>
+          Path.GetInvalidFileNameChars().Run(ch =>
              {
                 builder.Replace(ch, GlobalConstants.SAFE_FILE_PATH_CHAR);
              });

@@ -18,7 +18,7 @@ namespace BriteLin.Posterous.API {
 
             var xmlReader = XmlReader.Create(stream);
             var root = XElement.Load(xmlReader);
-            var result = root.Elements(GlobalConstants.XML_SITE_ELEMENT).
+            return root.Elements(GlobalConstants.XML_SITE_ELEMENT).
                 Select((elem) => new PosterousSite((int)elem.Element(GlobalConstants.XML_ID_ELEMENT)) {
                     Name = elem.Element(GlobalConstants.XML_NAME_ELEMENT).Value,
                     IsPrivate = (bool)elem.Element(GlobalConstants.XML_PRIVATE_ELEMENT),
@@ -26,7 +26,6 @@ namespace BriteLin.Posterous.API {
                     AreCommentsEnabled = (bool)elem.Element(GlobalConstants.XML_COMMENTSENABLED_ELEMENT),
                     TotalPosts = (int)elem.Element(GlobalConstants.XML_NUMPOST_ELEMENT)
                 }).Cast<IPosterousSite>().ToList();
-            return result;
         }
     }
 }

@@ -271,7 +271,7 @@ public class Call
     /// <summary>Stores each media file part of the request with the post.</summary>
     public void AddMedia(Post post)
     {
-        foreach (var file in m_form?.Files.GetFiles("media") ?? (IReadOnlyList<IFormFile>)Array.Empty<IFormFile>())
+        foreach (var file in m_form?.Files.GetFiles("media") ?? Array.Empty<IFormFile>())
         {
             using var content = new MemoryStream();
             file.CopyTo(content);
